@@ -21,6 +21,7 @@ public class MenuNetworkManager : NetworkLobbyManager
     public Text             _roomRounds;
     public Text             _roomBet;
     private static bool     _leaveLobby = false;
+    private bool            _isGameStarting;
 
     // Manager & Controller References
     private MenuManager         _menuManager;
@@ -36,6 +37,8 @@ public class MenuNetworkManager : NetworkLobbyManager
     public void ConnectToServer()
     {
         _roomsBG.SetActive(true);    
+        StartMatchMaker();
+        OnJoinedLobby();
     }
 
     public void RefreshRooms()
@@ -44,7 +47,7 @@ public class MenuNetworkManager : NetworkLobbyManager
         OnJoinedLobby();
     }
 
-    // Clearing room list after pressing "PLAY" on home or "REFRESH" on room background
+    // Clearing and listing rooms after pressing "PLAY" on home or "REFRESH" on room background
     public virtual void OnJoinedLobby()
     {
         if (_leaveLobby)
@@ -65,13 +68,29 @@ public class MenuNetworkManager : NetworkLobbyManager
                 }
             }
         }
+
+        matchMaker.ListMatches(0, 20, "", false, 0, 0, OnMatchList);
+    }
+
+    // Listing rooms: one row a match, its bet carried as the match's Elo score
+    public override void OnMatchList(bool success, string extendedInfo, List<MatchInfoSnapshot> matchList)
+    {
+        base.OnMatchList(success, extendedInfo, matchList);
+        foreach (MatchInfoSnapshot match in matchList)
+        {
+            GameObject room = Instantiate(_room, _roomsBG.transform.Find("Scroll View/Viewport/Content"));
+            room.name = "Room";
+            room.GetComponent<Button>().onClick.AddListener(delegate { ChooseRoom(room.GetComponent<Button>()); });
+            room.transform.Find("RoomName").GetComponent<Text>().text = match.name;
+            room.transform.Find("DollarImage/BetCount").GetComponent<Text>().text = match.averageEloScore.ToString();
+        }
     }
 
     // Creation of lobby room on "CREATE ROOM" button
     public void CreateRoom()
     {
         StartMatchMaker();
-        matchMaker.CreateMatch(_roomName.text, 2, true, "", "", "", 0, 0, OnMatchCreate);
+        matchMaker.CreateMatch(_roomName.text, 2, true, "", "", "", int.Parse(_roomBet.text), 0, OnMatchCreate);
         _waitBG.SetActive(true);
     }  
 
@@ -102,10 +121,23 @@ public class MenuNetworkManager : NetworkLobbyManager
     public void JoinRoom()
     {
         GetComponent<AudioSource>().PlayOneShot(_menuManager._menuClips[1]);
+        matchMaker.JoinMatch(matches.Find(match => match.name == _lobbyRoomName).networkId, "", "", "", 0, 0, OnMatchJoined);
     }
 
+    // Called when this player is in a match and whenever another player joins it
     public virtual void OnJoinedRoom()
     {
+        CheckPlayers();
+    }
+
+    public override void OnLobbyClientEnter()
+    {
+        OnJoinedRoom();
+    }
+
+    public override void OnLobbyServerConnect(NetworkConnection conn)
+    {
+        OnJoinedRoom();
     }
 
     // Enabling PlaceHolder after departing of  Chat Input Field
@@ -149,10 +181,15 @@ public class MenuNetworkManager : NetworkLobbyManager
     public void LeaveRoom()
     {
         _leaveLobby = true;
+        matchMaker.DropConnection(matchInfo.networkId, matchInfo.nodeId, 0, OnDropConnection);
     }
 
     public void CheckPlayers()
     {
+        if (numPlayers == 2)
+        {
+            DisableWaitBG();
+        }
     }
 
     public void DisableWaitBG()
@@ -182,6 +219,14 @@ public class MenuNetworkManager : NetworkLobbyManager
         {
             transform.Find("Character 2/ReadyButton").GetComponent<SpriteRenderer>().color = Color.white;
             transform.Find("Character 2/NotReadyButton").GetComponent<SpriteRenderer>().color = new Color(255, 255, 255, 0);
+        }
+
+        if (!_isGameStarting
+            && transform.Find("Character 1/ReadyButton").GetComponent<SpriteRenderer>().color == Color.white
+            && transform.Find("Character 2/ReadyButton").GetComponent<SpriteRenderer>().color == Color.white)
+        {
+            _isGameStarting = true;
+            StartCoroutine(WaitForGameStartNetwork());
         }
     }
 
@@ -243,6 +288,7 @@ public class MenuNetworkManager : NetworkLobbyManager
         });
 
         _leaveLobby = true;
+        GameManager._roundsToWin = int.Parse(_menuManager._roundCountText.text);
         SceneManager.LoadScene(_menuManager._playModeName.text + "_" + _menuManager._gameMode);
 
     }
