@@ -86,9 +86,9 @@ public static class Scenes
         Transform shelf = Hidden(At(null, "Prefabs")).transform;
         GameObject tree = At(shelf, "Tree"), fence = At(shelf, "Fence"), car = At(shelf, "CCar Jeep");
         tree.layer = 10;
-        fence.layer = At(fence.transform, "Plank").layer = 15;
-        At(car.transform, "CarChasse").layer = 8;
-        foreach (GameObject solid in new[] { tree, fence.transform.Find("Plank").gameObject, car.transform.Find("CarChasse").gameObject })
+        fence.layer = car.layer = At(fence.transform, "Plank").layer = 15;
+        At(car.transform, "CarChasse").layer = At(car.transform, "Wheels").layer = 8;
+        foreach (GameObject solid in new[] { tree, fence.transform.Find("Plank").gameObject, car.transform.Find("CarChasse").gameObject, car.transform.Find("Wheels").gameObject })
         {
             BoxCollider box = solid.AddComponent<BoxCollider>();
             box.center = new Vector3(0, 1, 0);
