@@ -100,9 +100,7 @@ static class Program
                 p.ParameterType == typeof(string) ? args[i]
                 : typeof(Component).IsAssignableFrom(p.ParameterType) ? Find(args[i]).GetComponents<Component>().First(p.ParameterType.IsInstanceOfType)
                 : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
-            object result = m.Invoke(script, values);
-            if (result is System.Collections.IEnumerator routine)
-                script.GetComponent<MonoBehaviour>().StartCoroutine(routine);
+            m.Invoke(script, values);
             return;
         }
         throw new ArgumentException("no public method " + method + " taking " + args.Length + " argument(s) on " + target.name);

@@ -32,6 +32,15 @@ public class MenuTests
     static void OtherPlayerCreates(string name, int bet) =>
         new UnityEngine.Networking.Match.NetworkMatch().CreateMatch(name, 2, true, "", "", "", bet, 0, (ok, info, match) => { });
 
+    static void HostMine()
+    {
+        Load("Menu");
+        Lobby.ConnectToServer();
+        Get<InputField>("RoomsBG/RoomNameInput").text = "Mine";
+        Get<InputField>("RoomsBG/RoomBetInput").text = "20";
+        Lobby.CreateRoom();
+    }
+
     static void BothReady()
     {
         Lobby.SetReadyAndCheck(1);
@@ -198,11 +207,7 @@ public class MenuTests
     [Fact]
     public void ACreatedRoomWaitsForASecondPlayerAndLeavingDropsIt()
     {
-        Load("Menu");
-        Lobby.ConnectToServer();
-        Get<InputField>("RoomsBG/RoomNameInput").text = "Mine";
-        Get<InputField>("RoomsBG/RoomBetInput").text = "20";
-        Lobby.CreateRoom();
+        HostMine();
         Lobby.RefreshRooms();
         Frame();
         Assert.Equal(new[] { "20" }, Rows("RoomsBG", "BetCount"));
@@ -224,11 +229,7 @@ public class MenuTests
     [Fact]
     public void ALeftEmptyMatchIsGoneFromTheListAndCancelWaitingHidesTheWait()
     {
-        Load("Menu");
-        Lobby.ConnectToServer();
-        Get<InputField>("RoomsBG/RoomNameInput").text = "Mine";
-        Get<InputField>("RoomsBG/RoomBetInput").text = "20";
-        Lobby.CreateRoom();
+        HostMine();
         Lobby.CancelWaiting();
         Assert.False(Shown("WaitBG"));
         Lobby.LeaveRoom();
