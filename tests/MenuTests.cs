@@ -238,4 +238,19 @@ public class MenuTests
         Frame();
         Assert.Empty(Rows("RoomsBG", "RoomName"));
     }
+
+    [Fact]
+    public void BackToMenuMovesTheCameraToTheTopViewAndClosesThePanels()
+    {
+        Load("Menu");
+        Lobby.ConnectToServer();
+        Lobby.DisableRoomsBG();
+        Assert.False(Shown("RoomsBG"));
+        Wait(0.6f);
+        Assert.Equal(new Vector3(2, 11, -5).ToString(), Camera.main.transform.position.ToString());
+        Assert.Equal(30, Camera.main.farClipPlane);
+        Lobby.LeaveCharacterSelection();
+        Lobby.DisableLeaveBG();
+        Assert.False(Shown("LeaveBG"));
+    }
 }
