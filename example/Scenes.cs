@@ -221,7 +221,7 @@ public static class Scenes
         foreach (string slide in new[] { "Slide 1", "Slide 2", "Slide 3" })
             At(tutorial, "TutorialSlides/" + slide);
         Add<Text>(tutorial, "TapToPlayText", "Tap to play");
-        Add<Text>(null, "PageNumText");
+        Add<Text>(tutorial, "PageNumText");
 
         foreach (string player in new[] { "1", "2" })
         {

@@ -24,6 +24,7 @@ public class MenuManager : MonoBehaviour
     public Text _playModeName;
     public string _gameMode;
     public Text _roundCountText;
+    string _replacedPlayModeName;
 
     /// <summary>
     /// Called when DisableRoomsBG's camera move ends: the top view needs no more than 30 units.
@@ -35,10 +36,12 @@ public class MenuManager : MonoBehaviour
 
     /// <summary>
     /// An editor level's way to character selection. The editor scene is then loaded by the same
-    /// line as a match, as "Level Editor_" + _gameMode.
+    /// line as a match, as "Level Editor_" + _gameMode. HideCharacterForSelection gives back the
+    /// mode's name that this replaces.
     /// </summary>
     public void ToCharacterSelectionMenu()
     {
+        _replacedPlayModeName ??= _playModeName.text;
         _playModeName.text = "Level Editor";
         StartCoroutine(GetComponent<MenuNetworkManager>().ShowCharacterForSelectionNetwork());
     }
@@ -49,6 +52,8 @@ public class MenuManager : MonoBehaviour
     /// </summary>
     public IEnumerator HideCharacterForSelection()
     {
+        _playModeName.text = _replacedPlayModeName ?? _playModeName.text;
+        _replacedPlayModeName = null;
         foreach (string mark in new[] { "Character 1/ReadyButton", "Character 1/NotReadyButton", "Character 2/ReadyButton", "Character 2/NotReadyButton" })
             transform.Find(mark).GetComponent<SpriteRenderer>().DOFade(0, 0.3f);
         transform.Find("Menu Button Character Selection").GetComponent<TextMeshPro>().DOFade(0, 0.3f);

@@ -145,6 +145,24 @@ public class MenuTests
     }
 
     [Fact]
+    public void BackingOutOfAnEditorLevelLetsALobbyGameLoadTheModesMatch()
+    {
+        Load("Menu", "Football Mode");
+        CreateLevels("Arena");
+        RowClick("Arena");
+        EditorMenu.PlayLevel();
+        Wait(3.5f);
+        Lobby.LeaveCharacterSelection();
+        Wait(2.5f);
+        Lobby.DisableLeaveBG();
+        Lobby.DisableWaitBG();
+        Wait(3.5f);
+        string log = Log(BothReady);
+        Assert.Equal("Football Mode_PvP", Scene);
+        Assert.Contains("Chosen level=Football Mode", log);
+    }
+
+    [Fact]
     public void TheRoomsPanelListsOtherPlayersMatchesWithTheirBets()
     {
         Load("Menu");
