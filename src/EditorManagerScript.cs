@@ -227,9 +227,9 @@ public class EditorManagerScript : MonoBehaviour
                     PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " PosY " + i, (int)_currentHoldingObject.position.y);
                     PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " PosZ " + i, (int)_currentHoldingObject.position.z);
 
-                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotX " + i, (int)_currentHoldingObject.eulerAngles.x);
-                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotY " + i, (int)_currentHoldingObject.eulerAngles.y);
-                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotZ " + i, (int)_currentHoldingObject.eulerAngles.z);
+                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotX " + i, Mathf.RoundToInt(_currentHoldingObject.eulerAngles.x));
+                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotY " + i, Mathf.RoundToInt(_currentHoldingObject.eulerAngles.y));
+                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotZ " + i, Mathf.RoundToInt(_currentHoldingObject.eulerAngles.z));
                 }
             }
         }
@@ -246,11 +246,11 @@ public class EditorManagerScript : MonoBehaviour
                                                                                                 (int)_currentHoldingObject.position.z);
 
             PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotX " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count"),
-                                                                                                (int)_currentHoldingObject.eulerAngles.x);
+                                                                                                Mathf.RoundToInt(_currentHoldingObject.eulerAngles.x));
             PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotY " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count"),
-                                                                                                (int)_currentHoldingObject.eulerAngles.y);
+                                                                                                Mathf.RoundToInt(_currentHoldingObject.eulerAngles.y));
             PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotZ " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count"),
-                                                                                                (int)_currentHoldingObject.eulerAngles.z);
+                                                                                                Mathf.RoundToInt(_currentHoldingObject.eulerAngles.z));
             // Count must be raised only after the six writes above, because each of those writes
             // reads Count to get its index.
             PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " Count", PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count") + 1);
@@ -294,12 +294,12 @@ public class EditorManagerScript : MonoBehaviour
                             PlayerPrefs.SetInt(_levelName + " " + currentObject.name + " RotY " + j, PlayerPrefs.GetInt(_levelName + " " + currentObject.name + " RotY " + (j + 1)));
                             PlayerPrefs.SetInt(_levelName + " " + currentObject.name + " RotZ " + j, PlayerPrefs.GetInt(_levelName + " " + currentObject.name + " RotZ " + (j + 1)));
                         }
+                        // Lowers Count by one for the removed entry, so that loading reads one fewer entry.
+                        PlayerPrefs.SetInt(_levelName + " " + currentObject.name + " Count", PlayerPrefs.GetInt(_levelName + " " + currentObject.name + " Count") - 1);
                     }
                 }
             }
         }
-        // Runs once after the search, lowering Count by one so that loading reads one fewer entry.
-        PlayerPrefs.SetInt(_levelName + " " + currentObject.name + " Count", PlayerPrefs.GetInt(_levelName + " " + currentObject.name + " Count") - 1);
     }
 
     //Function of pause button that will pause the game
@@ -328,11 +328,11 @@ public class EditorManagerScript : MonoBehaviour
         else if (Time.timeScale == 0 && !_isGameEnd)
         {
             // Resuming slides the panel back to y 380 in half a second and restores the joysticks
-            // before the simulation starts again.
+            // that the match shows before the simulation starts again.
             _audioSource.PlayOneShot(_clips[2]);
             _gamePauseBG.GetComponent<RectTransform>().DOAnchorPosY(380, 0.5f).SetUpdate(true).SetEase(Ease.InCubic);
             _joystick1.SetActive(true);
-            if (!_playWithAi)
+            if (!_playWithAi && !_isOnePlayer)
             {
                 _joystick2.SetActive(true);
             }

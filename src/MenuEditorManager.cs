@@ -31,8 +31,8 @@ public class MenuEditorManager : MonoBehaviour
     /// </summary>
     private string _lobbyRoomName;
     /// <summary>
-    /// Row button currently selected; DeleteLevel reads its name and destroys it, so a row must be
-    /// chosen first.
+    /// Row button currently selected; DeleteLevel reads its name and destroys it, and does nothing
+    /// while no row is chosen.
     /// </summary>
     private Button _currentBtn;
 
@@ -128,6 +128,11 @@ public class MenuEditorManager : MonoBehaviour
 
     public void DeleteLevel()
     {
+        // With no row chosen, or once the chosen row is deleted, there is nothing to delete.
+        if (_currentBtn == null)
+        {
+            return;
+        }
         for (int i = 0; i < PlayerPrefs.GetInt("LevelsCount"); i++)
         {
             if (_currentBtn.transform.Find("LevelName").GetComponent<Text>().text == PlayerPrefs.GetString("LevelName " + i))
@@ -145,6 +150,8 @@ public class MenuEditorManager : MonoBehaviour
             }
         }
         Destroy(_currentBtn.gameObject);
+        _currentBtn = null;
+        _lobbyRoomName = null;
         // The count drops by one to match the shifted entries.
         PlayerPrefs.SetInt("LevelsCount", PlayerPrefs.GetInt("LevelsCount") - 1);
     }
@@ -163,7 +170,7 @@ public class MenuEditorManager : MonoBehaviour
     /// </summary>
     public void EnablePlaceHolder(Text text)
     {
-        text.color = new Color(170f, 170f, 170f, 0f);
+        text.color = new Color(170f / 255f, 170f / 255f, 170f / 255f, 1f);
         text.enabled = true;
     }
 
@@ -175,16 +182,16 @@ public class MenuEditorManager : MonoBehaviour
             // or PosX to RotZ followed by a number.
             for (int c = 0; c < PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count"); c++)
             {
-                    // Each pass deletes the six position and rotation keys whose number is the
-                    // prefab's current Count value, then deletes the Count key itself.
-                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " PosX " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count"));
-                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " PosY " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count"));
-                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " PosZ " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count"));
-                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " RotX " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count"));
-                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " RotY " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count"));
-                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " RotZ " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count"));
-                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count");
+                    // Each pass deletes the six position and rotation keys numbered c; the Count
+                    // key itself goes once all of them are gone.
+                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " PosX " + c);
+                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " PosY " + c);
+                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " PosZ " + c);
+                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " RotX " + c);
+                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " RotY " + c);
+                    PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " RotZ " + c);
                }
+               PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i) + " " + _editorPrefabs[j].name + " Count");
         }
         // The level's own name and date entries are deleted last.
         PlayerPrefs.DeleteKey("LevelName " + i);

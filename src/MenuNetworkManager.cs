@@ -90,7 +90,7 @@ public class MenuNetworkManager : NetworkLobbyManager
     public void CreateRoom()
     {
         StartMatchMaker();
-        matchMaker.CreateMatch(_roomName.text, 2, true, "", "", "", int.Parse(_roomBet.text), 0, OnMatchCreate);
+        matchMaker.CreateMatch(_roomName.text, 2, true, "", "", "", int.TryParse(_roomBet.text, out int bet) ? bet : 0, 0, OnMatchCreate);
         _waitBG.SetActive(true);
     }  
 
@@ -108,7 +108,7 @@ public class MenuNetworkManager : NetworkLobbyManager
         _currentBtn = btn;
 
         if (int.Parse(btn.transform.Find("DollarImage/BetCount").GetComponent<Text>().text)
-            < PlayerPrefs.GetInt("money"))
+            <= PlayerPrefs.GetInt("money"))
         {
             _roomsBG.transform.Find("PlayButton").GetComponent<Button>().interactable = true;
         }
@@ -143,14 +143,14 @@ public class MenuNetworkManager : NetworkLobbyManager
     // Enabling PlaceHolder after departing of  Chat Input Field
     public void EnablePlaceHolder(Text text)
     {
-        text.color = new Color(170f, 170f, 170f, 0f);
+        text.color = new Color(170f / 255f, 170f / 255f, 170f / 255f, 1f);
         text.enabled = true;
     }
 
     // Not allow input on RoomBet Input Field greater than current Cash
     public void CheckCash(InputField cashText)
     {
-        if (int.Parse(cashText.text) > PlayerPrefs.GetInt("money"))
+        if (int.TryParse(cashText.text, out int bet) && bet > PlayerPrefs.GetInt("money"))
         {
             _roomBet.transform.parent.GetComponent<InputField>().text=PlayerPrefs.GetInt("money").ToString();
 

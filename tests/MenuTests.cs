@@ -79,8 +79,11 @@ public class MenuTests
     {
         Load("Menu");
         CreateLevels("Arena", "Yard", "Pond");
-        PlayerPrefs.SetInt("Yard Tree Count", 1);
-        PlayerPrefs.SetInt("Yard Tree PosX 1", 7);
+        PlayerPrefs.SetInt("Yard Tree Count", 2);
+        PlayerPrefs.SetInt("Yard Tree PosX 0", 7);
+        PlayerPrefs.SetInt("Yard Tree RotY 1", 45);
+        EditorMenu.DeleteLevel();
+        Assert.Equal(3, PlayerPrefs.GetInt("LevelsCount"));
         RowClick("Yard");
         Assert.False(Find("EditorBG/Scroll View/Viewport/Content").GetComponentsInChildren<Button>()[1].interactable);
         EditorMenu.DeleteLevel();
@@ -88,8 +91,13 @@ public class MenuTests
         Assert.Equal(2, PlayerPrefs.GetInt("LevelsCount"));
         Assert.Equal("Pond", PlayerPrefs.GetString("LevelName 1"));
         Assert.Equal(0, PlayerPrefs.GetInt("Yard Tree Count"));
-        Assert.Equal(0, PlayerPrefs.GetInt("Yard Tree PosX 1"));
+        Assert.Equal(0, PlayerPrefs.GetInt("Yard Tree PosX 0"));
+        Assert.Equal(0, PlayerPrefs.GetInt("Yard Tree RotY 1"));
         Assert.Equal(new[] { "Arena", "Pond" }, Rows("EditorBG", "LevelName"));
+        EditorMenu.DeleteLevel();
+        EditorMenu.PlayLevel();
+        Assert.Equal(2, PlayerPrefs.GetInt("LevelsCount"));
+        Assert.NotEqual("Yard", EditorManagerScript._levelName);
     }
 
     [Fact]
@@ -180,8 +188,8 @@ public class MenuTests
     [Theory]
     [InlineData("Ice", true)]
     [InlineData("Fire", false)]
-    [InlineData("Even", false)]
-    public void ChoosingARoomAllowsPlayOnlyForABetBelowTheMoney(string room, bool playable)
+    [InlineData("Even", true)]
+    public void ChoosingARoomAllowsPlayOnlyForABetWithinTheMoney(string room, bool playable)
     {
         Load("Menu");
         PlayerPrefs.SetInt("money", 100);
