@@ -561,8 +561,7 @@ public class EditorManagerScript : MonoBehaviour
             GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("Camera").GetComponent<Camera>().rect = new Rect(0, 0, 1f, 1f);
             GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("VirtualCamera").gameObject.SetActive(true);
             // Places the single player's follow camera 9 units along x and 16 up, with no roll.
-            GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("VirtualCamera").GetComponent<CinemachineVirtualCamera>().GetCinemachineComponent<CinemachineTransposer>().m_FollowOffset = new Vector3(9, 16,
- 0);
+            GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("VirtualCamera").GetComponent<CinemachineVirtualCamera>().GetCinemachineComponent<CinemachineTransposer>().m_FollowOffset = new Vector3(9, 16, 0);
             GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("VirtualCamera").GetComponent<CinemachineVirtualCamera>().m_Lens.Dutch = 0;
             // Hides the whole second character, including its camera rig.
             GameObject.FindGameObjectWithTag("Character 2").transform.parent.gameObject.SetActive(false);
@@ -571,8 +570,7 @@ public class EditorManagerScript : MonoBehaviour
             // come first.
             GameObject.Find("ActionButton").GetComponent<RectTransform>().anchorMin = new Vector2(1, 0);
             GameObject.Find("ActionButton").GetComponent<RectTransform>().anchorMax = new Vector2(1, 0);
-            GameObject.Find("ActionButton").GetComponent<RectTransform>().anchoredPosition = new Vector3(-100, 80,
- 0);
+            GameObject.Find("ActionButton").GetComponent<RectTransform>().anchoredPosition = new Vector3(-100, 80, 0);
             GameObject.Find("ActionButton").GetComponent<RectTransform>().eulerAngles = new Vector3(0, 0, 0);
             GameObject.Find("ActionButton").SetActive(false);
             GameObject.Find("ActionButton 2").SetActive(false);
@@ -589,8 +587,7 @@ public class EditorManagerScript : MonoBehaviour
             // lines below, with x starting at 0.5.
             GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("Camera").GetComponent<Camera>().rect = new Rect(0, 0, 0.5f, 1f);
             GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("VirtualCamera").gameObject.SetActive(true);
-            GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("VirtualCamera").GetComponent<CinemachineVirtualCamera>().GetCinemachineComponent<CinemachineTransposer>().m_FollowOffset = new Vector3(0, 16,
--9);
+            GameObject.FindGameObjectWithTag("Character 1").transform.parent.Find("VirtualCamera").GetComponent<CinemachineVirtualCamera>().GetCinemachineComponent<CinemachineTransposer>().m_FollowOffset = new Vector3(0, 16, -9);
             // The follow offset of 16 up and 9 back in z, with a Dutch roll of 90 degrees, turns
             // player one's view a quarter turn. The action button below is rotated by -90 degrees
             // to match.
@@ -600,8 +597,7 @@ public class EditorManagerScript : MonoBehaviour
             GameObject.FindGameObjectWithTag("Character 2").transform.parent.Find("VirtualCamera").gameObject.SetActive(true);
             GameObject.Find("ActionButton").GetComponent<RectTransform>().anchorMin = new Vector2(0, 0);
             GameObject.Find("ActionButton").GetComponent<RectTransform>().anchorMax = new Vector2(0, 0);
-            GameObject.Find("ActionButton").GetComponent<RectTransform>().anchoredPosition = new Vector3(100, 80,
- 0);
+            GameObject.Find("ActionButton").GetComponent<RectTransform>().anchoredPosition = new Vector3(100, 80, 0);
             GameObject.Find("ActionButton").GetComponent<RectTransform>().eulerAngles = new Vector3(0, 0, -90);
             GameObject.Find("ActionButton").SetActive(false);
             GameObject.Find("ActionButton 2").SetActive(false);
@@ -686,9 +682,7 @@ public class EditorManagerScript : MonoBehaviour
                         // units, against the finger. Time.deltaTime is 0 while timeScale is 0, so
                         // fixedDeltaTime is used for the factor: at 0.02 the factor is 0.04, and a
                         // 50-pixel drag to the right moves the camera 2 units to the left.
-                        _camera.transform.position = Vector3.Lerp(_camera.transform.position, _camera.transform.position - new Vector3(Input.GetTouch(0).
-deltaPosition.x, 0, Input.GetTouch(0).
-deltaPosition.y), Time.fixedDeltaTime * 2f);
+                        _camera.transform.position = Vector3.Lerp(_camera.transform.position, _camera.transform.position - new Vector3(Input.GetTouch(0).deltaPosition.x, 0, Input.GetTouch(0).deltaPosition.y), Time.fixedDeltaTime * 2f);
                     }
                 }
                 // With two fingers, touch 0 also pans through the branch above when it moves.
@@ -697,15 +691,11 @@ deltaPosition.y), Time.fixedDeltaTime * 2f);
                     Touch touchZero = Input.GetTouch(0);
                     Touch touchOne = Input.GetTouch(1);
 
-                    Vector2 touchZeroPrevPos = touchZero.position - touchZero.
-deltaPosition;
-                    Vector2 touchOnePrevPos = touchOne.position - touchOne.
-deltaPosition;
+                    Vector2 touchZeroPrevPos = touchZero.position - touchZero.deltaPosition;
+                    Vector2 touchOnePrevPos = touchOne.position - touchOne.deltaPosition;
 
-                    float prevTouchDeltaMag = (touchZeroPrevPos - touchOnePrevPos).
-magnitude;
-                    float touchDeltaMag = (touchZero.position - touchOne.position).
-magnitude;
+                    float prevTouchDeltaMag = (touchZeroPrevPos - touchOnePrevPos).magnitude;
+                    float touchDeltaMag = (touchZero.position - touchOne.position).magnitude;
 
                     // Positive when the fingers close. For example, a distance that shrinks from
                     // 300 to 260 pixels gives 40 × 0.1 = +4 degrees of field of view, so the view
@@ -754,8 +744,7 @@ magnitude;
                         {
                             // Snaps to whole units. A hit at (3.4, 0.0, -7.6) places the object at
                             // (3, 0, -8), which the integer PlayerPrefs values store without loss.
-                            _currentHoldingObject.position = new Vector3(Mathf.RoundToInt(hit.point.x), Mathf.RoundToInt(hit.point.y), Mathf.RoundToInt(hit.point.
-z));
+                            _currentHoldingObject.position = new Vector3(Mathf.RoundToInt(hit.point.x), Mathf.RoundToInt(hit.point.y), Mathf.RoundToInt(hit.point.z));
                         }
                     }
                 }

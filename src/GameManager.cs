@@ -276,7 +276,8 @@ public class GameManager : MonoBehaviour {
 
         // The match ends only when a counter equals _roundsToWin exactly; otherwise the else
         // branch starts the next round.
-        if (_player1_WinCount == _roundsToWin || _player2_WinCount == _roundsToWin)        {
+        if (_player1_WinCount == _roundsToWin || _player2_WinCount == _roundsToWin)
+        {
             if (PlayerPrefs.GetInt("noads") == 0)
             {
                 // adsCounter is not reset after the plain video, so it keeps climbing; for example
