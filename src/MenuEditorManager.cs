@@ -29,7 +29,7 @@ public class MenuEditorManager : MonoBehaviour
     /// <summary>
     /// Name of the row last picked in ChooseRoom; PlayLevel passes it on.
     /// </summary>
-    private string _lobbyRoomName;
+    private string _chosenLevelName;
     /// <summary>
     /// Row button currently selected; DeleteLevel reads its name and destroys it, and does nothing
     /// while no row is chosen.
@@ -105,7 +105,7 @@ public class MenuEditorManager : MonoBehaviour
         PlayerPrefs.SetInt("LevelsCount", PlayerPrefs.GetInt("LevelsCount") + 1);
     }
 
-    public void ChooseRoom(Button btn)     // Select a room
+    public void ChooseRoom(Button btn)     // Select a level
     {
         GetComponent<AudioSource>().PlayOneShot(GetComponent<MenuManager>()._menuClips[1]);
         if (_currentBtn != null)
@@ -114,7 +114,7 @@ public class MenuEditorManager : MonoBehaviour
         }
         // The disabled button marks the selection; the previous one was re-enabled above.
         btn.interactable = false;
-        _lobbyRoomName = btn.transform.Find("LevelName").GetComponent<Text>().text;
+        _chosenLevelName = btn.transform.Find("LevelName").GetComponent<Text>().text;
         _currentBtn = btn;
     }
 
@@ -122,7 +122,7 @@ public class MenuEditorManager : MonoBehaviour
     {
         _editorBG.SetActive(false);
         // A static field carries the chosen name across to the editor.
-        EditorManagerScript._levelName = _lobbyRoomName;
+        EditorManagerScript._levelName = _chosenLevelName;
         GetComponent<MenuManager>().ToCharacterSelectionMenu();
     }
 
@@ -151,7 +151,7 @@ public class MenuEditorManager : MonoBehaviour
         }
         Destroy(_currentBtn.gameObject);
         _currentBtn = null;
-        _lobbyRoomName = null;
+        _chosenLevelName = null;
         // The count drops by one to match the shifted entries.
         PlayerPrefs.SetInt("LevelsCount", PlayerPrefs.GetInt("LevelsCount") - 1);
     }
