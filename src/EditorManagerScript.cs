@@ -526,8 +526,8 @@ public class EditorManagerScript : MonoBehaviour
         // alpha.
         if (_isOnePlayer)
         {
-            GameObject.Find("1PlayerButton").GetComponent<Image>().color = new Color(1, 1, 1, 1);
-            GameObject.Find("1PlayerButton").transform.Find("Pawn").GetComponent<Image>().color = new Color(1, 1, 1, 1);
+            GameObject.Find("1PlayerButton").GetComponent<Image>().color = Color.white;
+            GameObject.Find("1PlayerButton").transform.Find("Pawn").GetComponent<Image>().color = Color.white;
             GameObject.Find("2PlayerButton").GetComponent<Image>().color = new Color(1, 1, 1, 0.5f);
             GameObject.Find("2PlayerButton").transform.Find("Pawn1").GetComponent<Image>().color = new Color(1, 1, 1, 0.5f);
             GameObject.Find("2PlayerButton").transform.Find("Pawn2").GetComponent<Image>().color = new Color(1, 1, 1, 0.5f);
@@ -536,9 +536,9 @@ public class EditorManagerScript : MonoBehaviour
         {
             GameObject.Find("1PlayerButton").GetComponent<Image>().color = new Color(1, 1, 1, 0.5f);
             GameObject.Find("1PlayerButton").transform.Find("Pawn").GetComponent<Image>().color = new Color(1, 1, 1, 0.5f);
-            GameObject.Find("2PlayerButton").GetComponent<Image>().color = new Color(1, 1, 1, 1);
-            GameObject.Find("2PlayerButton").transform.Find("Pawn1").GetComponent<Image>().color = new Color(1, 1, 1, 1);
-            GameObject.Find("2PlayerButton").transform.Find("Pawn2").GetComponent<Image>().color = new Color(1, 1, 1, 1);
+            GameObject.Find("2PlayerButton").GetComponent<Image>().color = Color.white;
+            GameObject.Find("2PlayerButton").transform.Find("Pawn1").GetComponent<Image>().color = Color.white;
+            GameObject.Find("2PlayerButton").transform.Find("Pawn2").GetComponent<Image>().color = Color.white;
         }
     }
 
